@@ -63,9 +63,9 @@ namespace dDo
                 return "[]";
             }
 
-            // Every occurrence of the extension text is replaced, so wall.png becomes
-            // wall_dDo.png.
-            string palettePath = baseColorPath.Replace(extension, "_dDo.png");
+            // Only the extension at the end is replaced, so wall.png becomes wall_dDo.png, and
+            // wall becomes wall_dDo.png.
+            string palettePath = baseColorPath.Substring(0, baseColorPath.Length - extension.Length) + "_dDo.png";
 
             ArrayList organizedPalette = PaletteFromImage(baseColorBitmap, palettePath);
             string[] hexValues = (string[])organizedPalette[0];
