@@ -87,6 +87,9 @@ namespace EllaLor
                 default:
                     break;
             }
+            if (AbortExecut) {
+                throw new COMException(ExtendedInfo);
+            }
         }
 
         /// <summary>
@@ -121,12 +124,11 @@ namespace EllaLor
                     }
                     else {
                         // Use the major version number.
-                        m_Version = PhotoshopVersion.Substring(0, PhotoshopVersion.IndexOf("."));
+                        m_Version = PhotoshopVersion.Split('.')[0];
                     }
 
                     // The length is zero when the version text starts with '.'. A version with no
-                    // '.' at all makes IndexOf return -1, so Substring throws
-                    // ArgumentOutOfRangeException, which the COMException handler does not catch.
+                    // '.' at all is used whole, so "14" gives ".14".
                     if (m_Version.Length == 0) {
                         ExtendedInfo = PhotoshopVersion;
                         State = PhotoshopConnectionState.PS_CONNECTION_COMPATIBLE_FAILED;
@@ -167,7 +169,10 @@ namespace EllaLor
         {
             get
             {
-                object NewApp = new object();
+                PhotoshopConnectionState State = PhotoshopConnectionState.PS_CONNECTION_FAILED;
+                string ExtendedInfo = "";
+                object NewApp = GetApplication(ref State, ref ExtendedInfo);
+                ReportConnectionState(State, ExtendedInfo);
                 m_App = NewApp;
                 return m_App;
             }
