@@ -9,6 +9,7 @@ namespace dDo
     /// </summary>
     unsafe class ImageTraverser
     {
+        // Kept as a field so the locked pixels behind ImageScan0AsIntPointer stay valid.
         private Bitmap argbCopy;
         private BitmapData argbData;
 
