@@ -62,6 +62,9 @@ namespace dDo.Tests
                 Assert.Equal(Color.FromArgb(50, 100, 200).ToArgb(), written.GetPixel(39, 39).ToArgb());
             }
             Directory.Delete(folder, true);
+
+            // A transparent map: the alpha byte is zero, and the hex still has six digits.
+            Assert.Equal(new[] { "000000" }, (string[])PaletteFromImage(new Bitmap(8, 8, PixelFormat.Format32bppArgb), "")[0]);
         }
 
         [Fact]

@@ -297,9 +297,9 @@ namespace dDo
                 var mostFrequentUC = uniqueColors.Aggregate((left, right) => (int) left.Value[0] > (int) right.Value[0] ? left : right);
 
                 int hexColor = mostFrequentUC.Key;
-                // The key is an ARGB int. Taking six digits from index 2 drops the alpha pair, so
-                // FF336699 becomes 336699.
-                outHexValues[i2] = hexColor.ToString("X").Substring(2, 6);
+                // The key is an ARGB int, written as eight digits. Taking six from index 2 drops
+                // the alpha pair, so FF336699 becomes 336699 and 08336699 becomes 336699.
+                outHexValues[i2] = hexColor.ToString("X8").Substring(2, 6);
                 int pixelCount = (int)uniqueColors[hexColor][0];
                 outPixelValues[i2] = pixelCount;
                 totalPixelCount += pixelCount;
