@@ -14,7 +14,7 @@ namespace dDo
         {
             if (scriptPath.Length != 0)
             {
-                instruction = "$.evalFile(File('" + scriptPath.Replace(@"\", "/") + "')); " + instruction;
+                instruction = "$.evalFile(File('" + scriptPath.Replace(@"\", "/").Replace("'", @"\'") + "')); " + instruction;
             }
             // Execution mode 1 never shows the debugger, 2 shows it on an error.
             return EvvezoPSWrapper.App.DoJavaScript(instruction, Type.Missing, hideDebugger ? 1 : 2);

@@ -49,8 +49,8 @@ namespace dDo
             string extensionUpper = extension.ToUpper().Replace(".", "");
             // The script copies the whole image to the clipboard, trying a merged copy first and
             // falling back to a plain one, then closes without saving. Backslashes become forward
-            // slashes in the script path.
-            string command = "open(File('" + baseColorPath.Replace(@"\", "/") + "')); var aD = activeDocument; aD.selection.selectAll(); try { aD.selection.copy(true); } catch(e) { aD.selection.copy(false); } aD.close(SaveOptions.DONOTSAVECHANGES);";
+            // slashes in the script path, and an apostrophe is escaped so it stays in the string.
+            string command = "open(File('" + baseColorPath.Replace(@"\", "/").Replace("'", @"\'") + "')); var aD = activeDocument; aD.selection.selectAll(); try { aD.selection.copy(true); } catch(e) { aD.selection.copy(false); } aD.close(SaveOptions.DONOTSAVECHANGES);";
             CommonFunctions.RunJSXInstruction("", command, true);
 
             Bitmap baseColorBitmap;
