@@ -147,6 +147,7 @@ namespace dDo
                     //look 4 pixels down diagonally, then 4 pixels straight down and across from the first one to look for other pixels with a similar color
                     if (traverser[horScan, vertScan].Equals(traverser[horScan + VerticalScanDistance, vertScan + VerticalScanDistance]))
                     {
+                        bindHV = false; // the down check is skipped when the right pixel matches
                         if (!(bindD = traverser[horScan, vertScan].Equals(traverser[horScan + VerticalScanDistance, vertScan])))
                         {
                             if (!(bindHV = traverser[horScan, vertScan].Equals(traverser[horScan, vertScan + VerticalScanDistance])))
@@ -191,7 +192,7 @@ namespace dDo
 
                         // Neighbor points are added only when the color is kept under its own key.
                         // A sample merged into a near color adds just itself, so a new or
-                        // exact-match sample counts two or three, and a merged one counts one.
+                        // exact-match sample counts three, and a merged one counts one.
                         if (!uniqueColorExists)
                         {
                             //add the dimensions of the two pixels that exist at the same place as the main one we just found so that flood fill has reference points to start at
