@@ -181,8 +181,11 @@ namespace EllaLor
         {
             get
             {
-                // This needs m_Version with at least one character after the dot, so it is only
-                // usable after GetApplication succeeds. For example ".60" gives 60.
+                // m_Version is set by GetApplication, so connect first when it is still empty;
+                // a failed connection throws there. For example ".60" gives 60.
+                if (m_Version.Length == 0) {
+                    m_App = App;
+                }
                 return int.Parse(m_Version.Substring(1)); // remove the leading '.'
             }
         }
