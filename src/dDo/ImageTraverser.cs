@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 
@@ -7,7 +8,7 @@ namespace dDo
     /// Reads the pixels of a bitmap as 32-bit ARGB ints. The pixels come from a locked
     /// 32bppArgb copy, so the scanned bitmap itself stays unlocked and can still be saved.
     /// </summary>
-    unsafe class ImageTraverser
+    unsafe class ImageTraverser : IDisposable
     {
         // Kept as a field so the locked pixels behind ImageScan0AsIntPointer stay valid.
         private Bitmap argbCopy;
@@ -28,13 +29,20 @@ namespace dDo
 
         public int ImageHeight { get { return argbData.Height; } }
 
-        // Points to the first pixel of the ARGB copy; valid while this traverser lives.
+        // Points to the first pixel of the ARGB copy; valid until Dispose.
         public int* ImageScan0AsIntPointer { get; }
 
         // The pixel's color as Color.ToArgb gives it.
         public int this[int x, int y]
         {
             get { return ImageScan0AsIntPointer[y * (argbData.Stride / 4) + x]; }
+        }
+
+        // Unlocks and frees the ARGB copy; Image stays with its owner.
+        public void Dispose()
+        {
+            argbCopy.UnlockBits(argbData);
+            argbCopy.Dispose();
         }
     }
 }

@@ -68,6 +68,7 @@ namespace dDo
             string palettePath = baseColorPath.Substring(0, baseColorPath.Length - extension.Length) + "_dDo.png";
 
             ArrayList organizedPalette = PaletteFromImage(baseColorBitmap, palettePath);
+            baseColorBitmap.Dispose();
             string[] hexValues = (string[])organizedPalette[0];
             int[] pixelValues = (int[])organizedPalette[1];
             int[] bleedValues = (int[])organizedPalette[2];
@@ -342,6 +343,7 @@ namespace dDo
                 outPixelValues[i] = (int)Math.Round(((float)outPixelValues[i] / (float)totalPixelCount) * 100f);
             }
 
+            traverser.Dispose();
             // GetPaletteJSXString reads these by index in the order hex, coverage, bleed, Lab.
             ArrayList returnPalette = new ArrayList(3) { outHexValues, outPixelValues, outBleedValues, outLabValues };
             return returnPalette;
