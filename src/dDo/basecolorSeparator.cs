@@ -20,7 +20,8 @@ namespace dDo
         }
 
         /// <summary>
-        /// Converts by encoding into an in-memory BMP and loading that into a GDI+ Bitmap.
+        /// Converts by encoding into an in-memory BMP and loading that into a GDI+ Bitmap. A copy
+        /// is returned, as a bitmap loaded from a stream needs that stream open while it lives.
         /// </summary>
         public static Bitmap BitmapFromSource(BitmapSource bitmapsource)
         {
@@ -30,7 +31,10 @@ namespace dDo
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new Bitmap(outStream);
+                using (Bitmap streamBitmap = new Bitmap(outStream))
+                {
+                    bitmap = new Bitmap(streamBitmap);
+                }
             }
             return bitmap;
         }
