@@ -184,7 +184,7 @@ namespace EllaLor
                 // m_Version is set by GetApplication, so connect first when it is still empty;
                 // a failed connection throws there. For example ".60" gives 60.
                 if (m_Version.Length == 0) {
-                    m_App = App;
+                    _ = App;
                 }
                 return int.Parse(m_Version.Substring(1)); // remove the leading '.'
             }
