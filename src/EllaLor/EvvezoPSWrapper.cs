@@ -14,7 +14,7 @@ namespace EllaLor
             try {
                 return App.Documents.Count;
             }
-            catch (COMException ce) {
+            catch (COMException) {
                 // A COM failure is reported as zero open documents.
                 return 0;
             }
@@ -37,8 +37,7 @@ namespace EllaLor
         public static string GetContextFilename()
         {
             try {
-                string Result = App.ActiveDocument.Info.Instructions;
-                return Result;
+                return App.ActiveDocument.Info.Instructions;
             }
             catch (COMException ce) {
                 Console.WriteLine("Failed to retrieve meta data: " + Environment.NewLine + ce.ToString());
