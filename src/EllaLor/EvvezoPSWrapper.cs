@@ -64,7 +64,7 @@ namespace EllaLor
         /// <param name="ExtendedInfo">Additional information associated with the state code.</param>
         private static void ReportConnectionState(PhotoshopConnectionState State, string ExtendedInfo)
         {
-            bool AbortExecut = true;
+            bool AbortExecution = true;
             switch (State) {
                 case PhotoshopConnectionState.PS_CONNECTION_COMPATIBLE_FAILED:
                     // Without any version text the message stays empty.
@@ -76,7 +76,7 @@ namespace EllaLor
 
                 case PhotoshopConnectionState.PS_CONNECTION_INSTANCE_OK:
                     // This is the only state that clears the abort flag.
-                    AbortExecut = false;
+                    AbortExecution = false;
                     break;
 
                 case PhotoshopConnectionState.PS_CONNECTION_VERSION_ISSUE:
@@ -86,7 +86,7 @@ namespace EllaLor
                 default:
                     break;
             }
-            if (AbortExecut) {
+            if (AbortExecution) {
                 throw new COMException(ExtendedInfo);
             }
         }
