@@ -49,8 +49,7 @@ namespace dDo
             double minIslandSizeMultiplier = 0.5;
 
             // Copy image to clipboard
-            string extension = @"" + Path.GetExtension(baseColorPath);
-            string extensionUpper = extension.ToUpper().Replace(".", "");
+            string extension = Path.GetExtension(baseColorPath);
             // The script copies the whole image to the clipboard, trying a merged copy first and
             // falling back to a plain one, then closes without saving. Backslashes become forward
             // slashes in the script path, and an apostrophe is escaped so it stays in the string.
