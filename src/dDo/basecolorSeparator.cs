@@ -123,15 +123,13 @@ namespace dDo
             return labValues;
         }
 
-        static unsafe ArrayList PaletteFromImage(Bitmap image, string outputPath)
+        static ArrayList PaletteFromImage(Bitmap image, string outputPath)
         {
             /*
              VALUES TO CHANGE FOR COLOR INFLUENCE ON FLOOD FILL AND PALETTE
              */
             ImageTraverser traverser = new ImageTraverser(image);
             SortedDictionary<int, ArrayList> uniqueColors = new SortedDictionary<int, ArrayList>(); //basecolor hex: [count:int, floodfillcoords: list]
-
-            int* r = traverser.ImageScan0AsIntPointer;
 
             int height = traverser.ImageHeight;
             int width = traverser.ImageWidth;
@@ -146,7 +144,7 @@ namespace dDo
             for (; vertScan < height - VerticalScanDistance;)
             {
                 // Both loops step by four, and the bounds keep the +4 lookups inside the image.
-                for (int horScan = 0; horScan < width - VerticalScanDistance; r++, horScan += HorizontalScanDistance)
+                for (int horScan = 0; horScan < width - VerticalScanDistance; horScan += HorizontalScanDistance)
                 {
                     //look 4 pixels down diagonally, then 4 pixels straight down and across from the first one to look for other pixels with a similar color
                     if (traverser[horScan, vertScan].Equals(traverser[horScan + VerticalScanDistance, vertScan + VerticalScanDistance]))
