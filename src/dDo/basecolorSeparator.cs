@@ -144,13 +144,13 @@ namespace dDo
             for (; vertScan < height - VerticalScanDistance;)
             {
                 // Both loops step by four, and the bounds keep the +4 lookups inside the image.
-                for (int horScan = 0; horScan < width - VerticalScanDistance; horScan += HorizontalScanDistance)
+                for (int horScan = 0; horScan < width - HorizontalScanDistance; horScan += HorizontalScanDistance)
                 {
                     //look 4 pixels down diagonally, then 4 pixels straight down and across from the first one to look for other pixels with a similar color
-                    if (traverser[horScan, vertScan].Equals(traverser[horScan + VerticalScanDistance, vertScan + VerticalScanDistance]))
+                    if (traverser[horScan, vertScan].Equals(traverser[horScan + HorizontalScanDistance, vertScan + VerticalScanDistance]))
                     {
                         bindHV = false; // the down check is skipped when the right pixel matches
-                        if (!(bindD = traverser[horScan, vertScan].Equals(traverser[horScan + VerticalScanDistance, vertScan])))
+                        if (!(bindD = traverser[horScan, vertScan].Equals(traverser[horScan + HorizontalScanDistance, vertScan])))
                         {
                             if (!(bindHV = traverser[horScan, vertScan].Equals(traverser[horScan, vertScan + VerticalScanDistance])))
                             {
@@ -199,11 +199,11 @@ namespace dDo
                         {
                             //add the dimensions of the two pixels that exist at the same place as the main one we just found so that flood fill has reference points to start at
                             uniqueColors[imageColor][0] = (int) uniqueColors[imageColor][0] + 1;
-                            (uniqueColors[imageColor][1] as ArrayList).Add(new int[] { horScan + VerticalScanDistance, vertScan + VerticalScanDistance });
+                            (uniqueColors[imageColor][1] as ArrayList).Add(new int[] { horScan + HorizontalScanDistance, vertScan + VerticalScanDistance });
                             if (bindD)
                             {
                                 uniqueColors[imageColor][0] = (int) uniqueColors[imageColor][0] + 1;
-                                (uniqueColors[imageColor][1] as ArrayList).Add(new int[] { horScan + VerticalScanDistance, vertScan });
+                                (uniqueColors[imageColor][1] as ArrayList).Add(new int[] { horScan + HorizontalScanDistance, vertScan });
                             }
                             if (bindHV)
                             {
@@ -213,7 +213,7 @@ namespace dDo
                         }
                     }
                 }
-                vertScan += HorizontalScanDistance;
+                vertScan += VerticalScanDistance;
             }
 
             //How important the hue (first value), saturation (2nd value), and brightness (3rd value) should be in deciding if two colors are considered the same or not
