@@ -218,7 +218,7 @@ namespace dDo
 
             //How important the hue (first value), saturation (2nd value), and brightness (3rd value) should be in deciding if two colors are considered the same or not
             // Similar colors with a pixel count far below that of the main color are considered errors and removed
-            double hueTolerance = 0.001d;
+            double colorFreqTolerance = 0.001d;
             double deltaHueTolerance = 36d; //(36/360) * 100 = 10%
             double satTolerance = 0.2d;
             double brightTolerance = 0.2d;
@@ -261,11 +261,10 @@ namespace dDo
                                 int mainColorFreq = (int) uniqueColors[current.Key][0];
                                 int nextColorFreq = (int) uniqueColors[nextColor.Key][0];
                                 double colorFreqOffset = (double)nextColorFreq / (double)mainColorFreq;
-                                // Despite its name, hueTolerance is a count ratio. With 5000
-                                // counts for the current color, a similar color with 4 (ratio
-                                // 0.0008) is dropped, and its count is discarded rather than added
-                                // to the current one.
-                                if (colorFreqOffset < hueTolerance) //if there is an error, remove it
+                                // With 5000 counts for the current color, a similar color with 4
+                                // (ratio 0.0008) is dropped, and its count is discarded rather than
+                                // added to the current one.
+                                if (colorFreqOffset < colorFreqTolerance) //if there is an error, remove it
                                 {
                                     uniqueColors.Remove(nextColor.Key);
                                 }
