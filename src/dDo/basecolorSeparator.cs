@@ -260,7 +260,7 @@ namespace dDo
                             {
                                 int mainColorFreq = (int) uniqueColors[current.Key][0];
                                 int nextColorFreq = (int) uniqueColors[nextColor.Key][0];
-                                double colorFreqOffset = (double)nextColorFreq / (double)mainColorFreq;
+                                double colorFreqOffset = (double)nextColorFreq / mainColorFreq;
                                 // With 5000 counts for the current color, a similar color with 4
                                 // (ratio 0.0008) is dropped, and its count is discarded rather than
                                 // added to the current one.
@@ -340,7 +340,7 @@ namespace dDo
                 // Each share is rounded on its own, so the percentages may not sum to exactly 100.
                 // totalPixelCount is nonzero whenever this loop runs, since every entry holds at
                 // least one count.
-                outPixelValues[i] = (int)Math.Round(((float)outPixelValues[i] / (float)totalPixelCount) * 100f);
+                outPixelValues[i] = (int)Math.Round(((float)outPixelValues[i] / totalPixelCount) * 100f);
             }
 
             traverser.Dispose();
