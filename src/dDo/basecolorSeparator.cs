@@ -290,7 +290,7 @@ namespace dDo
             // surviving color, including ones already written out.
             uniqueColors.Keys.CopyTo(baseColorKeys, 0);
             int totalPixelCount = 0;
-            int i2 = 0;
+            int paletteIndex = 0;
 
             while (uniqueColors.Count != 0)
             {
@@ -301,20 +301,20 @@ namespace dDo
                 int hexColor = mostFrequentUC.Key;
                 // The key is an ARGB int, written as eight digits. Taking six from index 2 drops
                 // the alpha pair, so FF336699 becomes 336699 and 08336699 becomes 336699.
-                outHexValues[i2] = hexColor.ToString("X8").Substring(2, 6);
+                outHexValues[paletteIndex] = hexColor.ToString("X8").Substring(2, 6);
                 int pixelCount = (int)uniqueColors[hexColor][0];
-                outPixelValues[i2] = pixelCount;
+                outPixelValues[paletteIndex] = pixelCount;
                 totalPixelCount += pixelCount;
                 // 999 exceeds the largest possible mean difference of 255, so any other color
                 // replaces it. With a single color it stays 999.
-                outBleedValues[i2] = 999;
+                outBleedValues[paletteIndex] = 999;
 
                 Color mostFrequentRGB = Color.FromArgb(hexColor);
                 double[] outXYZValues = RGBToXYZ(mostFrequentRGB.R, mostFrequentRGB.G, mostFrequentRGB.B);
                 double[] outLABValues = XYZToLAB(outXYZValues[0], outXYZValues[1], outXYZValues[2]);
                 // Culture-dependent ToString may use a comma as the decimal separator. It is
                 // replaced so the numbers read with dots in the script.
-                outLabValues[i2] = "[" + outLABValues[0].ToString().Replace(",", ".") + ", " + outLABValues[1].ToString().Replace(",", ".") + ", " + outLABValues[2].ToString().Replace(",", ".") + "]";
+                outLabValues[paletteIndex] = "[" + outLABValues[0].ToString().Replace(",", ".") + ", " + outLABValues[1].ToString().Replace(",", ".") + ", " + outLABValues[2].ToString().Replace(",", ".") + "]";
 
                 for (int i = 0; i < baseColorKeys.Length; i++)
                 {
@@ -325,14 +325,14 @@ namespace dDo
                         // palette color. For example, (200,100,50) against (190,110,50) gives
                         // (10+10+0)/3 = 6.67, stored as 7.
                         int subtractedColorsNormalized = (int)Math.Round((Math.Abs(mostFrequentRGB.R - targetColor.R) + Math.Abs(mostFrequentRGB.G - targetColor.G) + Math.Abs(mostFrequentRGB.B - targetColor.B)) / 3.0d);
-                        if (subtractedColorsNormalized < outBleedValues[i2])
+                        if (subtractedColorsNormalized < outBleedValues[paletteIndex])
                         {
-                            outBleedValues[i2] = subtractedColorsNormalized;
+                            outBleedValues[paletteIndex] = subtractedColorsNormalized;
                         }
                     }
                 }
                 uniqueColors.Remove(hexColor);
-                i2++;
+                paletteIndex++;
             }
 
             for (int i = 0; i < outPixelValues.Length; i++)
